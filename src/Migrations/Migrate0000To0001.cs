@@ -960,7 +960,7 @@ BEGIN
      IF (@Utilise is NULL) SET @Utilise=0;
      IF (@IAPrem is NULL) SET @IAPrem=0;
      IF (@IAPrem > 1) SET @IAPrem=1;
-     IF (@TDFinSail is not NULL) SET @TDFinSail=@TDEven;
+     IF (@TDFinSail is NULL) SET @TDFinSail=@TDEven;
 
      DECLARE @NbEvt int;
      SELECT @NbEvt = (SELECT COUNT(*) FROM belterex.EVTREPRO

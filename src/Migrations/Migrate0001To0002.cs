@@ -175,9 +175,8 @@ ON [PRIMARY]");
             this.EnqueueAddColumnDescription("belterex", "FG_DERNIER_MOIS", "CodeFinGestation", "Code de fin de gestation.");
             this.EnqueueAddColumnDescription("belterex", "FG_DERNIER_MOIS", "RangVelage", "Rang de vêlage.");
 
-            // The existence check also matches the date, but the key does not include it. A second
-            // date for a mother already present is therefore refused by the primary key instead of
-            // being skipped.
+            // The existence check covers exactly the key, so a second date for a mother already
+            // present is skipped instead of being refused by the primary key.
             this.EnqueueWithInfo(@"CREATE PROCEDURE belterex.sp_SPTBCH_VS_FG_DERNIER_MOIS
      @PaysMer char(2),
      @NumMer varchar(12),
@@ -197,8 +196,7 @@ BEGIN
 
      IF NOT EXISTS(SELECT * FROM belterex.FG_DERNIER_MOIS
                    WHERE NumMere=@NumMer
-                     AND CpMere=@PaysMer
-                     AND DtFinGestation=@DtFinGestation)
+                     AND CpMere=@PaysMer)
      BEGIN
 
        INSERT INTO belterex.FG_DERNIER_MOIS
