@@ -129,16 +129,16 @@ END");
             // SELECT * maps columns by position, so the EdeOld table must keep the same column
             // order as the table created above. A timeout of 0 is meant as no time limit, for
             // large copies.
-            SqlServerQueryBulkCopyParams sqlServerPublicTypeBulkCopyParams = new SqlServerQueryBulkCopyParams();
-            sqlServerPublicTypeBulkCopyParams.SourceDBId = LordarenDatabases.EdeOld;
-            sqlServerPublicTypeBulkCopyParams.SourceSqlCountCommand = @"SELECT COUNT(*) FROM belterex.FG;";
-            sqlServerPublicTypeBulkCopyParams.SourceSqlReaderCommand = @"SELECT * FROM belterex.FG;";
-            sqlServerPublicTypeBulkCopyParams.DestinationTableName = @"belterex.FG";
-            sqlServerPublicTypeBulkCopyParams.BatchSize = 5000;
-            sqlServerPublicTypeBulkCopyParams.NotifyAfter = 10000;
-            sqlServerPublicTypeBulkCopyParams.TimeOut = 0;
-            sqlServerPublicTypeBulkCopyParams.Options = SqlBulkCopyOptions.Default;
-            this.EnqueueBulkCopy(sqlServerPublicTypeBulkCopyParams);
+            SqlServerQueryBulkCopyParams bulkCopyParams = new SqlServerQueryBulkCopyParams();
+            bulkCopyParams.SourceDBId = LordarenDatabases.EdeOld;
+            bulkCopyParams.SourceSqlCountCommand = @"SELECT COUNT(*) FROM belterex.FG;";
+            bulkCopyParams.SourceSqlReaderCommand = @"SELECT * FROM belterex.FG;";
+            bulkCopyParams.DestinationTableName = @"belterex.FG";
+            bulkCopyParams.BatchSize = 5000;
+            bulkCopyParams.NotifyAfter = 10000;
+            bulkCopyParams.TimeOut = 0;
+            bulkCopyParams.Options = SqlBulkCopyOptions.Default;
+            this.EnqueueBulkCopy(bulkCopyParams);
         }
 
         private void Create_FG_DERNIER_MOIS()
@@ -225,18 +225,18 @@ BEGIN
 
 END");
 
-            SqlServerQueryBulkCopyParams sqlServerPublicTypeBulkCopyParams = new SqlServerQueryBulkCopyParams();
-            sqlServerPublicTypeBulkCopyParams.SourceDBId = LordarenDatabases.EdeOld;
-            sqlServerPublicTypeBulkCopyParams.SourceSqlCountCommand = @"SELECT COUNT(*) FROM belterex.FG_DERNIER_MOIS;";
-            sqlServerPublicTypeBulkCopyParams.SourceSqlReaderCommand = @"SELECT * FROM belterex.FG_DERNIER_MOIS;";
-            sqlServerPublicTypeBulkCopyParams.DestinationTableName = @"belterex.FG_DERNIER_MOIS";
+            SqlServerQueryBulkCopyParams bulkCopyParams = new SqlServerQueryBulkCopyParams();
+            bulkCopyParams.SourceDBId = LordarenDatabases.EdeOld;
+            bulkCopyParams.SourceSqlCountCommand = @"SELECT COUNT(*) FROM belterex.FG_DERNIER_MOIS;";
+            bulkCopyParams.SourceSqlReaderCommand = @"SELECT * FROM belterex.FG_DERNIER_MOIS;";
+            bulkCopyParams.DestinationTableName = @"belterex.FG_DERNIER_MOIS";
             // Smaller batch and notify sizes than FG, which fits this table holding only the last
             // month.
-            sqlServerPublicTypeBulkCopyParams.BatchSize = 500;
-            sqlServerPublicTypeBulkCopyParams.NotifyAfter = 1000;
-            sqlServerPublicTypeBulkCopyParams.TimeOut = 0;
-            sqlServerPublicTypeBulkCopyParams.Options = SqlBulkCopyOptions.Default;
-            this.EnqueueBulkCopy(sqlServerPublicTypeBulkCopyParams);
+            bulkCopyParams.BatchSize = 500;
+            bulkCopyParams.NotifyAfter = 1000;
+            bulkCopyParams.TimeOut = 0;
+            bulkCopyParams.Options = SqlBulkCopyOptions.Default;
+            this.EnqueueBulkCopy(bulkCopyParams);
         }
 
         private void Create_PES()
@@ -285,16 +285,16 @@ BEGIN
 
 END");
 
-            SqlServerQueryBulkCopyParams sqlServerPublicTypeBulkCopyParams = new SqlServerQueryBulkCopyParams();
-            sqlServerPublicTypeBulkCopyParams.SourceDBId = LordarenDatabases.EdeOld;
-            sqlServerPublicTypeBulkCopyParams.SourceSqlCountCommand = @"SELECT COUNT(*) FROM belterex.PES;";
-            sqlServerPublicTypeBulkCopyParams.SourceSqlReaderCommand = @"SELECT * FROM belterex.PES;";
-            sqlServerPublicTypeBulkCopyParams.DestinationTableName = @"belterex.PES";
-            sqlServerPublicTypeBulkCopyParams.BatchSize = 500;
-            sqlServerPublicTypeBulkCopyParams.NotifyAfter = 1000;
-            sqlServerPublicTypeBulkCopyParams.TimeOut = 0;
-            sqlServerPublicTypeBulkCopyParams.Options = SqlBulkCopyOptions.Default;
-            this.EnqueueBulkCopy(sqlServerPublicTypeBulkCopyParams);
+            SqlServerQueryBulkCopyParams bulkCopyParams = new SqlServerQueryBulkCopyParams();
+            bulkCopyParams.SourceDBId = LordarenDatabases.EdeOld;
+            bulkCopyParams.SourceSqlCountCommand = @"SELECT COUNT(*) FROM belterex.PES;";
+            bulkCopyParams.SourceSqlReaderCommand = @"SELECT * FROM belterex.PES;";
+            bulkCopyParams.DestinationTableName = @"belterex.PES";
+            bulkCopyParams.BatchSize = 500;
+            bulkCopyParams.NotifyAfter = 1000;
+            bulkCopyParams.TimeOut = 0;
+            bulkCopyParams.Options = SqlBulkCopyOptions.Default;
+            this.EnqueueBulkCopy(bulkCopyParams);
         }
 
         private void Create_RFI()
@@ -383,16 +383,16 @@ BEGIN
 
 END");
 
-            SqlServerQueryBulkCopyParams sqlServerPublicTypeBulkCopyParams = new SqlServerQueryBulkCopyParams();
-            sqlServerPublicTypeBulkCopyParams.SourceDBId = LordarenDatabases.EdeOld;
-            sqlServerPublicTypeBulkCopyParams.SourceSqlCountCommand = @"SELECT COUNT(*) FROM belterex.RFI;";
-            sqlServerPublicTypeBulkCopyParams.SourceSqlReaderCommand = @"SELECT * FROM belterex.RFI;";
-            sqlServerPublicTypeBulkCopyParams.DestinationTableName = @"belterex.RFI";
-            sqlServerPublicTypeBulkCopyParams.BatchSize = 1000;
-            sqlServerPublicTypeBulkCopyParams.NotifyAfter = 5000;
-            sqlServerPublicTypeBulkCopyParams.TimeOut = 0;
-            sqlServerPublicTypeBulkCopyParams.Options = SqlBulkCopyOptions.Default;
-            this.EnqueueBulkCopy(sqlServerPublicTypeBulkCopyParams);
+            SqlServerQueryBulkCopyParams bulkCopyParams = new SqlServerQueryBulkCopyParams();
+            bulkCopyParams.SourceDBId = LordarenDatabases.EdeOld;
+            bulkCopyParams.SourceSqlCountCommand = @"SELECT COUNT(*) FROM belterex.RFI;";
+            bulkCopyParams.SourceSqlReaderCommand = @"SELECT * FROM belterex.RFI;";
+            bulkCopyParams.DestinationTableName = @"belterex.RFI";
+            bulkCopyParams.BatchSize = 1000;
+            bulkCopyParams.NotifyAfter = 5000;
+            bulkCopyParams.TimeOut = 0;
+            bulkCopyParams.Options = SqlBulkCopyOptions.Default;
+            this.EnqueueBulkCopy(bulkCopyParams);
         }
         
         #endregion
